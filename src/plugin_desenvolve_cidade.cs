@@ -522,9 +522,9 @@ namespace plugins
                 }
                 infDest.OptanteSimplesNacional = infOrig.OptanteSimplesNacional;
                 infDest.IncentivoFiscal = infOrig.IncentivoFiscal;
-                // Every declaration gets the lot's Id, not the Id of its own RPS. The signing of
-                // InfDeclaracaoPrestacaoServico uses this Id attribute.
-                infDest.Id = orig.LoteRps.Id;
+                // Each declaration keeps its own Id. The signing of InfDeclaracaoPrestacaoServico
+                // uses this Id attribute.
+                infDest.Id = infOrig.Id;
 
                 infDestRps.IdentificacaoRps = new nfse_desenvolve_cidade.tcIdentificacaoRps();
                 infDestRps.IdentificacaoRps.Numero = infOrigRps.IdentificacaoRps.Numero;
