@@ -1381,8 +1381,9 @@ namespace plugins
 
 
         /// <summary>
-        /// Situacao 3 means an error list was returned, and 4 means invoices were returned. Any
-        /// other reply type leaves Situacao and Item unset.
+        /// Situacao 3 means an error list (ListaMensagemRetorno or ListaMensagemRetornoLote) was
+        /// returned, and 4 means invoices were returned. Any other reply type leaves Situacao and
+        /// Item unset.
         /// </summary>
         public ConsultarLoteRpsResposta ConverteConsultarLoteRpsResposta(nfse_desenvolve_cidade.ConsultarLoteRpsResposta orig)
         {
@@ -1394,21 +1395,29 @@ namespace plugins
                 dest.Item = new ListaMensagemRetorno();
                 ConverteListaMensagemRetorno((nfse_desenvolve_cidade.ListaMensagemRetorno)orig.Item, (ListaMensagemRetorno)dest.Item);
             }
+            if (orig.Item.GetType() == typeof(nfse_desenvolve_cidade.ListaMensagemRetornoLote))
+            {
+                dest.Situacao = 3;
+                dest.Item = new ListaMensagemRetornoLote();
+                ConverteListaMensagemRetornoLote((nfse_desenvolve_cidade.ListaMensagemRetornoLote)orig.Item, (ListaMensagemRetornoLote)dest.Item);
+            }
             if (orig.Item.GetType() == typeof(nfse_desenvolve_cidade.ConsultarLoteRpsRespostaListaNfse))
             {
                 dest.Situacao = 4;
                 dest.Item = new ConsultarLoteRpsRespostaListaNfse();
-                // Only the first CompNfse of the reply is converted, and any others are dropped.
-                // An empty list throws IndexOutOfRangeException.
-                tcCompNfse[] compNfes = new tcCompNfse[1];
-                compNfes[0] = new tcCompNfse();
+                // Every CompNfse of the reply is converted, in the same order.
                 nfse_desenvolve_cidade.ConsultarLoteRpsRespostaListaNfse respList = (nfse_desenvolve_cidade.ConsultarLoteRpsRespostaListaNfse)orig.Item;
-                compNfes[0].Nfse = new tcNfse();
-                compNfes[0].Nfse.versao = "2.03";
-                compNfes[0].Nfse.InfNfse = new tcInfNfse();
-                nfse_desenvolve_cidade.tcInfNfse infNfseOrig = respList.CompNfse[0].Nfse.InfNfse;
-                tcInfNfse infNfseDest = compNfes[0].Nfse.InfNfse;
-                ConverteNfse(infNfseOrig, infNfseDest);
+                tcCompNfse[] compNfes = new tcCompNfse[respList.CompNfse.Length];
+                for (int i = 0; i < compNfes.Length; i++)
+                {
+                    compNfes[i] = new tcCompNfse();
+                    compNfes[i].Nfse = new tcNfse();
+                    compNfes[i].Nfse.versao = "2.03";
+                    compNfes[i].Nfse.InfNfse = new tcInfNfse();
+                    nfse_desenvolve_cidade.tcInfNfse infNfseOrig = respList.CompNfse[i].Nfse.InfNfse;
+                    tcInfNfse infNfseDest = compNfes[i].Nfse.InfNfse;
+                    ConverteNfse(infNfseOrig, infNfseDest);
+                }
                 ((ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = compNfes; 
             }
 

@@ -2,22 +2,95 @@ using nfsecomum;
 using nfsetipos;
 using System;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.Serialization;
 using Xunit;
 
 namespace tests
 {
-    public class TestesPlugin
+    /// <summary>
+    /// Drives the plug-in as the integrator does (through IPluginSolucao, with the test
+    /// certificate) against the stand-in web service, started for each test on a free port.
+    /// </summary>
+    public class TestesPlugin : IDisposable
     {
         private static readonly string pasta = AppDomain.CurrentDomain.BaseDirectory;
         private readonly IPluginSolucao plugin = new plugins.plugin_desenvolve_cidade();
         private readonly X509Certificate2 certificado = new X509Certificate2(Path.Combine(pasta, "certificado_teste.pfx"), "teste123");
+        private readonly ServidorNfsd.Servidor servidor;
+        private readonly string url;
+
+        public TestesPlugin()
+        {
+            TcpListener sonda = new TcpListener(IPAddress.Loopback, 0);
+            sonda.Start();
+            int porta = ((IPEndPoint)sonda.LocalEndpoint).Port;
+            sonda.Stop();
+            servidor = new ServidorNfsd.Servidor(porta);
+            servidor.Iniciar();
+            url = "http://127.0.0.1:" + porta + "/nfsd/IntegracaoNfsd";
+        }
+
+        public void Dispose()
+        {
+            servidor.Parar();
+            Environment.SetEnvironmentVariable("NFSE_NUMERO_NOTA_PREFEITURA", null);
+        }
 
         private static T Le<T>(string arquivo)
         {
             using (FileStream stm = File.OpenRead(Path.Combine(pasta, "exemplo", arquivo)))
                 return (T)new XmlSerializer(typeof(T)).Deserialize(stm);
+        }
+
+        private static T Des<T>(string xml)
+        {
+            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
+        }
+
+        private EnviarLoteRpsResposta Envia(EnviarLoteRpsEnvio lote)
+        {
+            string resposta = "";
+            plugin.BeltaroEnviarLoteRps(new BeltaroEnviarLoteRpsEnvio { EnviarLoteRpsEnvio = lote, Ambiente = "h" }, url, certificado, ref resposta);
+            return Des<EnviarLoteRpsResposta>(resposta);
+        }
+
+        private static string Protocolo(EnviarLoteRpsResposta resposta)
+        {
+            return (string)resposta.Items[Array.IndexOf(resposta.ItemsElementName, ItemsChoiceType3.Protocolo)];
+        }
+
+        private ConsultarLoteRpsResposta ConsultaLote(string protocolo)
+        {
+            ConsultarLoteRpsEnvio consulta = Le<ConsultarLoteRpsEnvio>("consultar_lote.xml");
+            consulta.Protocolo = protocolo;
+            string resposta = "";
+            plugin.BeltaroConsultarLoteRps(new BeltaroConsultarLoteRpsEnvio { ConsultarLoteRpsEnvio = consulta, Ambiente = "h" }, url, certificado, ref resposta);
+            return Des<ConsultarLoteRpsResposta>(resposta);
+        }
+
+        private ConsultarNfseRpsResposta ConsultaRps(string numero)
+        {
+            ConsultarNfseRpsEnvio consulta = Le<ConsultarNfseRpsEnvio>("consultar_rps.xml");
+            consulta.IdentificacaoRps.Numero = numero;
+            string resposta = "";
+            plugin.BeltaroConsultarNfseRps(new BeltaroConsultarNfseRpsEnvio { ConsultarNfseRpsEnvio = consulta, Ambiente = "h" }, url, certificado, ref resposta);
+            return Des<ConsultarNfseRpsResposta>(resposta);
+        }
+
+        private string Cancela()
+        {
+            string resposta = "";
+            plugin.BeltaroCancelarNfse(new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = Le<CancelarNfseEnvio>("cancelar.xml"), Ambiente = "h" }, url, certificado, ref resposta);
+            return resposta;
+        }
+
+        private static string[] NumerosRps(tcCompNfse[] notas)
+        {
+            return notas.Select(n => n.Nfse.InfNfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero).ToArray();
         }
 
         [Fact]
@@ -26,14 +99,148 @@ namespace tests
             EnviarLoteRpsEnvio lote = Le<EnviarLoteRpsEnvio>("enviar_lote.xml");
             foreach (tcDeclaracaoPrestacaoServico rps in lote.LoteRps.ListaRps)
                 rps.InfDeclaracaoPrestacaoServico.Servico.Discriminacao = null;
-            string resposta = "";
 
-            Exception erro = Assert.ThrowsAny<Exception>(() => plugin.BeltaroEnviarLoteRps(
-                new BeltaroEnviarLoteRpsEnvio { EnviarLoteRpsEnvio = lote, Ambiente = "h" }, "http://127.0.0.1:9/nfsd/IntegracaoNfsd", certificado, ref resposta));
+            Exception erro = Assert.ThrowsAny<Exception>(() => Envia(lote));
 
             Assert.Contains("nfse_desenvolve_cidade.xsd", erro.Message);
             Assert.Contains("Discriminacao", erro.Message);
-            Assert.Equal("", resposta);
+            Assert.Equal("1", Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml")).Items[0]);
+        }
+
+        [Fact]
+        public void VersaoEUrls()
+        {
+            string versao = "", producao = "", homologacao = "";
+            plugin.Versao(ref versao);
+            plugin.RetornaURLs(ref producao, ref homologacao);
+
+            Assert.Equal("7", versao);
+            Assert.EndsWith("/nfsd/IntegracaoNfsd", producao);
+            Assert.EndsWith("/nfsd/IntegracaoNfsd", homologacao);
+        }
+
+        [Fact]
+        public void EnviarLoteDevolveNumeroDataEProtocolo()
+        {
+            EnviarLoteRpsResposta resposta = Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+
+            Assert.Equal(new[] { ItemsChoiceType3.NumeroLote, ItemsChoiceType3.DataRecebimento, ItemsChoiceType3.Protocolo }, resposta.ItemsElementName);
+            Assert.Equal("1", resposta.Items[0]);
+            Assert.False(string.IsNullOrEmpty(Protocolo(resposta)));
+        }
+
+        [Fact]
+        public void ConsultarLoteDevolveTodasAsNfseDoLote()
+        {
+            ConsultarLoteRpsResposta resposta = ConsultaLote(Protocolo(Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"))));
+
+            Assert.Equal(4, resposta.Situacao);
+            tcCompNfse[] notas = ((ConsultarLoteRpsRespostaListaNfse)resposta.Item).CompNfse;
+            Assert.Equal(new[] { "1", "2" }, NumerosRps(notas));
+            Assert.Equal(new[] { "1", "2" }, notas.Select(n => n.Nfse.InfNfse.Numero));
+        }
+
+        [Fact]
+        public void ConsultarNfseRpsDevolveANotaDoRps()
+        {
+            Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+
+            tcInfNfse nfse = ((tcCompNfse)ConsultaRps("2").Item).Nfse.InfNfse;
+
+            Assert.Equal("2", nfse.DeclaracaoPrestacaoServico.InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero);
+            Assert.Equal("2", nfse.Numero);
+            Assert.False(string.IsNullOrEmpty(nfse.CodigoVerificacao));
+        }
+
+        [Fact]
+        public void CancelarNfseDevolveAConfirmacao()
+        {
+            Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+
+            string resposta = Cancela();
+
+            Assert.Contains("<Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>1</Numero><CpfCnpj><Cnpj>11222333000181</Cnpj>", resposta);
+        }
+
+        [Fact]
+        public void ConsultarNfseNaoEhOferecidaParaOMunicipio()
+        {
+            string resposta = "";
+            plugin.BeltaroConsultarNfse(new BeltaroConsultarNfseEnvio { ConsultarNfseEnvio = Le<ConsultarNfseEnvio>("consultar_nfse.xml"), Ambiente = "h" }, url, certificado, ref resposta);
+
+            Assert.Equal(Rotinas.OperacaoNaoImplementada("ConsultarNfse"), resposta);
+        }
+
+        [Fact]
+        public void LoteRepetidoEhRecusado()
+        {
+            Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+
+            EnviarLoteRpsResposta resposta = Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+
+            Assert.Equal(ItemsChoiceType3.ListaMensagemRetorno, resposta.ItemsElementName.Single());
+            Assert.Equal("E88", ((ListaMensagemRetorno)resposta.Items[0]).MensagemRetorno[0].Codigo);
+        }
+
+        [Fact]
+        public void RpsJaEmitidoDevolveOsErrosDoLoteNaConsulta()
+        {
+            Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+            EnviarLoteRpsEnvio outroLote = Le<EnviarLoteRpsEnvio>("enviar_lote.xml");
+            outroLote.LoteRps.NumeroLote = "2";
+
+            ConsultarLoteRpsResposta resposta = ConsultaLote(Protocolo(Envia(outroLote)));
+
+            Assert.Equal(3, resposta.Situacao);
+            tcMensagemRetornoLote[] erros = ((ListaMensagemRetornoLote)resposta.Item).MensagemRetorno;
+            Assert.Equal(new[] { "1", "2" }, erros.Select(e => e.IdentificacaoRps.Numero));
+            Assert.All(erros, e => Assert.Equal("E10", e.Codigo));
+        }
+
+        [Fact]
+        public void ProtocoloDesconhecidoDaSituacao3ComAMensagem()
+        {
+            ConsultarLoteRpsResposta resposta = ConsultaLote("999");
+
+            Assert.Equal(3, resposta.Situacao);
+            Assert.Equal("E86", ((ListaMensagemRetorno)resposta.Item).MensagemRetorno[0].Codigo);
+        }
+
+        [Fact]
+        public void RpsSemNfseDevolveMensagem()
+        {
+            Assert.Equal("E4", ((ListaMensagemRetorno)ConsultaRps("7").Item).MensagemRetorno[0].Codigo);
+        }
+
+        [Fact]
+        public void SegundoCancelamentoDaMesmaNotaEhRecusado()
+        {
+            Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+            Cancela();
+
+            string resposta = Cancela();
+
+            Assert.Contains("<ListaMensagemRetorno><MensagemRetorno><Codigo>E79</Codigo>", resposta);
+            Assert.DoesNotContain("Confirmacao", resposta);
+        }
+
+        [Fact]
+        public void RespostaDeCancelamentoIlegivelDaE99()
+        {
+            string resposta = new plugins.plugin_desenvolve_cidade().ConverteCancelarNfseRespostaOrig("<html>502 Bad Gateway", new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = Le<CancelarNfseEnvio>("cancelar.xml") });
+
+            Assert.Contains("<Codigo>E99</Codigo>", resposta);
+        }
+
+        [Fact]
+        public void NumeroDaNfseSegueOParametroPorCnpj()
+        {
+            Envia(Le<EnviarLoteRpsEnvio>("enviar_lote.xml"));
+            Assert.Equal("1", ((tcCompNfse)ConsultaRps("1").Item).Nfse.InfNfse.Numero);
+
+            Environment.SetEnvironmentVariable("NFSE_NUMERO_NOTA_PREFEITURA", "99888777000166;11222333000181");
+
+            Assert.Equal("202600000000001", ((tcCompNfse)ConsultaRps("1").Item).Nfse.InfNfse.Numero);
         }
     }
 }
