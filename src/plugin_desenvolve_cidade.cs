@@ -20,6 +20,11 @@ namespace plugins
 	    private const string NAMESPACE = "http://www.abrasf.org.br/nfse.xsd";
 	    private String gsNumeroNota = "";
         private string protocolo;
+
+        static plugin_desenvolve_cidade()
+        {
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
+        }
         #region Dados
 
         public void Versao(ref string versao)
@@ -38,8 +43,9 @@ namespace plugins
         #region Funcoes auxiliares
 
         /// <summary>
-        /// Accepts the server certificate only when there are no SSL policy errors. The certificate
-        /// name is logged first either way.
+        /// Registered once as the server certificate validation callback. Accepts the server
+        /// certificate only when there are no SSL policy errors. The certificate name is logged
+        /// first either way.
         /// </summary>
         private static bool ValidaCertificado(object sender, X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
@@ -165,12 +171,36 @@ namespace plugins
         }
 
         /// <summary>
-        /// Returns after logging and never assigns resposta, so the caller keeps whatever value it
-        /// passed in.
+        /// Sends the lot, then polls its situation by the protocol received, up to tentativas
+        /// times, intervalo milliseconds apart. Once the provider reports the lot processed (NFS-e
+        /// list or messages), resposta becomes the converted lot query. Otherwise, or when the send
+        /// was refused, resposta stays the send's reply.
         /// </summary>
         public void BeltaroEnviarLoteRpsSincrono(BeltaroEnviarLoteRpsEnvio envio, string url, X509Certificate2 certificado, int tentativas, int intervalo, ref string resposta)
         {
             Log.WriteLine("plugin_desenvolve_cidade BeltaroEnviarLoteRpsSincrono " + VERSAO);
+            protocolo = null;
+            BeltaroEnviarLoteRps(envio, url, certificado, ref resposta);
+            if (protocolo == null)
+                return;
+
+            BeltaroConsultarLoteRpsEnvio consulta = new BeltaroConsultarLoteRpsEnvio();
+            consulta.Ambiente = envio.Ambiente;
+            consulta.ConsultarLoteRpsEnvio = new ConsultarLoteRpsEnvio();
+            consulta.ConsultarLoteRpsEnvio.Protocolo = protocolo;
+            consulta.ConsultarLoteRpsEnvio.Prestador = new tcIdentificacaoPrestador();
+            consulta.ConsultarLoteRpsEnvio.Prestador.CpfCnpj = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj;
+            consulta.ConsultarLoteRpsEnvio.Prestador.InscricaoMunicipal = envio.EnviarLoteRpsEnvio.LoteRps.InscricaoMunicipal;
+            for (int i = 0; i < tentativas; i++)
+            {
+                System.Threading.Thread.Sleep(intervalo);
+                string situacao = ConsultarSituacaoLoteRps(consulta, url, certificado);
+                if (situacao.Contains("ListaNfse") || situacao.Contains("MensagemRetorno"))
+                {
+                    BeltaroConsultarLoteRps(consulta, url, certificado, ref resposta);
+                    return;
+                }
+            }
         }
         #endregion
 
@@ -338,8 +368,7 @@ namespace plugins
             buf = new Byte[stm.Length];
             stm.Read(buf, 0, (int)stm.Length);
             resposta = System.Text.Encoding.UTF8.GetString(buf);
-            // This logs the provider's raw reply, not the converted resposta.
-            Log.WriteLine("RESPOSTA convertida" + Environment.NewLine + xmlRet);
+            Log.WriteLine("RESPOSTA convertida" + Environment.NewLine + resposta);
         }
         #endregion
 
@@ -1348,8 +1377,8 @@ namespace plugins
                 {
                     dest.ItemsElementName[i] = ItemsChoiceType3.Protocolo;
                     dest.Items[i] = orig.Items[i];
-                    // The protocol is kept in instance state, so it reflects only the last lot
-                    // sent through this plugin object.
+                    // The protocol is kept in instance state for the synchronous send, so it
+                    // reflects only the last lot sent through this plugin object.
                     protocolo = orig.Items[i].ToString();
                 }
                 else if (orig.ItemsElementName[i] == nfse_desenvolve_cidade.ItemsChoiceType3.ListaMensagemRetorno)
@@ -1493,8 +1522,8 @@ namespace plugins
         }
 
         /// <summary>
-        /// Converts a typed cancellation reply. The Cancel operation does not use it; it builds its
-        /// reply from text instead.
+        /// Converts a typed cancellation reply, copying the document number and its Cpf or Cnpj
+        /// choice. The Cancel operation does not use it; it builds its reply from text instead.
         /// </summary>
         public CancelarNfseResposta ConverteCancelarNfseResposta(nfse_desenvolve_cidade.CancelarNfseResposta orig)
         {
@@ -1520,9 +1549,8 @@ namespace plugins
                 conf.Pedido.InfPedidoCancelamento.CodigoCancelamentoSpecified = true;
                 conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse = new tcIdentificacaoNfse();
                 conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj = new tcCpfCnpj();
-                // The choice is fixed to Cnpj and Item is not copied, so the document number stays
-                // empty.
-                conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = nfsetipos.ItemChoiceType.Cnpj;
+                conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName = confOrig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName == nfse_desenvolve_cidade.ItemChoiceType.Cpf ? nfsetipos.ItemChoiceType.Cpf : nfsetipos.ItemChoiceType.Cnpj;
+                conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item = confOrig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
                 conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal = confOrig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal;
                 conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio = confOrig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio;
                 conf.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero = confOrig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
@@ -1654,7 +1682,7 @@ namespace plugins
                         "<ListaMensagemRetorno>" +
                         "<MensagemRetorno>" +
                         "<Codigo>E99</Codigo>" +
-                        "<Mensagem>Erro de exceção no plugin_rpptecnologiaws</Mensagem>" +
+                        "<Mensagem>Erro de exceção no plugin_desenvolve_cidade</Mensagem>" +
                         "<Correcao>Verficiar Log do integrador para identificar erro.</Correcao>" +
                         "</MensagemRetorno>" +
                         "</ListaMensagemRetorno>" +

@@ -229,7 +229,7 @@ namespace tests
         {
             string resposta = new plugins.plugin_desenvolve_cidade().ConverteCancelarNfseRespostaOrig("<html>502 Bad Gateway", new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = Le<CancelarNfseEnvio>("cancelar.xml") });
 
-            Assert.Contains("<Codigo>E99</Codigo>", resposta);
+            Assert.Contains("<Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_desenvolve_cidade</Mensagem>", resposta);
         }
 
         [Fact]
@@ -241,6 +241,50 @@ namespace tests
             Environment.SetEnvironmentVariable("NFSE_NUMERO_NOTA_PREFEITURA", "99888777000166;11222333000181");
 
             Assert.Equal("202600000000001", ((tcCompNfse)ConsultaRps("1").Item).Nfse.InfNfse.Numero);
+        }
+
+        [Fact]
+        public void EnviarSincronoDevolveAsNfseDoLote()
+        {
+            string resposta = "";
+            plugin.BeltaroEnviarLoteRpsSincrono(new BeltaroEnviarLoteRpsEnvio { EnviarLoteRpsEnvio = Le<EnviarLoteRpsEnvio>("enviar_lote_sincrono.xml"), Ambiente = "h" }, url, certificado, 3, 10, ref resposta);
+
+            ConsultarLoteRpsResposta lote = Des<ConsultarLoteRpsResposta>(resposta);
+            Assert.Equal(4, lote.Situacao);
+            Assert.Equal(new[] { "3", "4" }, NumerosRps(((ConsultarLoteRpsRespostaListaNfse)lote.Item).CompNfse));
+        }
+
+        [Fact]
+        public void EnviarSincronoDeLoteRecusadoDevolveARespostaDoEnvio()
+        {
+            BeltaroEnviarLoteRpsEnvio envio = new BeltaroEnviarLoteRpsEnvio { EnviarLoteRpsEnvio = Le<EnviarLoteRpsEnvio>("enviar_lote.xml"), Ambiente = "h" };
+            string resposta = "";
+            plugin.BeltaroEnviarLoteRpsSincrono(envio, url, certificado, 3, 10, ref resposta);
+
+            plugin.BeltaroEnviarLoteRpsSincrono(envio, url, certificado, 3, 10, ref resposta);
+
+            Assert.Equal("E88", ((ListaMensagemRetorno)Des<EnviarLoteRpsResposta>(resposta).Items[0]).MensagemRetorno[0].Codigo);
+        }
+
+        [Fact]
+        public void ConverteCancelarNfseRespostaTipada()
+        {
+            plugins.plugin_desenvolve_cidade conversor = new plugins.plugin_desenvolve_cidade();
+            plugins.nfse_desenvolve_cidade.CancelarNfseResposta confirmacao = Des<plugins.nfse_desenvolve_cidade.CancelarNfseResposta>(
+                "<CancelarNfseResposta xmlns='http://www.abrasf.org.br/nfse.xsd'><RetCancelamento><Confirmacao><Pedido><InfPedidoCancelamento Id='c1'><IdentificacaoNfse>"
+                + "<Numero>202600000000001</Numero><CpfCnpj><Cpf>12345678909</Cpf></CpfCnpj><CodigoMunicipio>4118204</CodigoMunicipio></IdentificacaoNfse>"
+                + "<CodigoCancelamento>1</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>2026-12-14T10:00:00</DataHora></Confirmacao></RetCancelamento></CancelarNfseResposta>");
+            plugins.nfse_desenvolve_cidade.CancelarNfseResposta mensagens = Des<plugins.nfse_desenvolve_cidade.CancelarNfseResposta>(
+                "<CancelarNfseResposta xmlns='http://www.abrasf.org.br/nfse.xsd'><ListaMensagemRetorno><MensagemRetorno><Codigo>E79</Codigo><Mensagem>Cancelada</Mensagem></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>");
+
+            tcConfirmacaoCancelamento convertida = ((tcCancelamentoNfse[])conversor.ConverteCancelarNfseResposta(confirmacao).Item)[0].Confirmacao;
+            ListaMensagemRetorno lista = (ListaMensagemRetorno)conversor.ConverteCancelarNfseResposta(mensagens).Item;
+
+            Assert.Equal(ItemChoiceType.Cpf, convertida.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.ItemElementName);
+            Assert.Equal("12345678909", convertida.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item);
+            Assert.Equal("202600000000001", convertida.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 0, 0), convertida.DataHora);
+            Assert.Equal("E79", lista.MensagemRetorno.Single().Codigo);
         }
     }
 }
