@@ -411,7 +411,6 @@ namespace plugins.nfse_desenvolve_cidade
         [XmlElement("Protocolo", typeof(string))]
         [XmlChoiceIdentifier("ItemsElementName")]
         public object[] Items;
-        [XmlElement("ItemsElementName")]
         [XmlIgnore]
         public ItemsChoiceType3[] ItemsElementName;
     }

@@ -191,7 +191,7 @@ namespace ServidorNfsd
         {
             ConsultarLoteRpsResposta resposta = new ConsultarLoteRpsResposta();
             object item;
-            resposta.Item = lotes.TryGetValue(consulta.Protocolo ?? "", out item)
+            resposta.Item = lotes.TryGetValue(consulta.Protocolo, out item)
                 ? item
                 : Mensagem("E86", "Protocolo " + consulta.Protocolo + " não encontrado.");
             return resposta;

@@ -29,18 +29,13 @@ namespace nfsecomum
 
     public static class Log
     {
-        private static readonly object trava = new object();
-
         /// <summary>
         /// Appends the line, after the date and time, to integrador.log in the program's folder.
         /// </summary>
         public static void WriteLine(string linha)
         {
-            lock (trava)
-            {
-                File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "integrador.log"),
-                    DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + linha + Environment.NewLine);
-            }
+            File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "integrador.log"),
+                DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff ") + linha + Environment.NewLine);
         }
     }
 

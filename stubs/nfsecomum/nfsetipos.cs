@@ -211,7 +211,6 @@ namespace nfsetipos
         [XmlElement("Protocolo", typeof(string))]
         [XmlChoiceIdentifier("ItemsElementName")]
         public object[] Items;
-        [XmlElement("ItemsElementName")]
         [XmlIgnore]
         public ItemsChoiceType3[] ItemsElementName;
     }
