@@ -99,12 +99,13 @@ namespace plugins
             {
                 Log.WriteLine($"certificado versao:{certificado.Version}");
                 Log.WriteLine("certificado expira:" + certificado.GetExpirationDateString());
-                // The lot element and every InfDeclaracaoPrestacaoServico element are signed in
-                // this document, using their Id attributes. Both calls must run before validation
-                // so the schema check sees the Signature elements that will be sent. With no
+                // Every InfDeclaracaoPrestacaoServico element and then the lot element are signed
+                // in this document, using their Id attributes. The declarations go first so the
+                // lot's digest covers their signatures. Both calls must run before validation so
+                // the schema check sees the Signature elements that will be sent. With no
                 // certificate, the unsigned document is validated and sent.
-                AssinadorXml.AssinaXML(certificado, "LoteRps", "Id", null, ref doc);
                 AssinadorXml.AssinaXML(certificado, "InfDeclaracaoPrestacaoServico", "Id", null, ref doc);
+                AssinadorXml.AssinaXML(certificado, "LoteRps", "Id", null, ref doc);
             }
             // The outgoing text is rebuilt from the signed DOM. Sending the earlier serializer
             // output would drop the signatures.

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -76,20 +77,21 @@ namespace ServidorNfsd
                 envelope.Load(contexto.Request.InputStream);
                 XmlElement operacao = (XmlElement)envelope.GetElementsByTagName("Body", "http://schemas.xmlsoap.org/soap/envelope/")[0].FirstChild;
                 string xml = operacao.GetElementsByTagName("xml")[0].InnerText;
+                ListaMensagemRetorno assinaturaInvalida = ConfereAssinaturas(xml);
                 object retorno;
                 switch (operacao.LocalName)
                 {
                     case "enviarLoteRpsEnvio":
-                        retorno = EnviarLote(Le<EnviarLoteRpsEnvio>(xml));
+                        retorno = assinaturaInvalida == null ? EnviarLote(Le<EnviarLoteRpsEnvio>(xml)) : RecusaLote(assinaturaInvalida);
                         break;
                     case "consultarLoteRpsEnvio":
-                        retorno = ConsultarLote(Le<ConsultarLoteRpsEnvio>(xml));
+                        retorno = assinaturaInvalida == null ? ConsultarLote(Le<ConsultarLoteRpsEnvio>(xml)) : new ConsultarLoteRpsResposta { Item = assinaturaInvalida };
                         break;
                     case "consultarNfseRpsEnvio":
-                        retorno = ConsultarNfseRps(Le<ConsultarNfseRpsEnvio>(xml));
+                        retorno = assinaturaInvalida == null ? ConsultarNfseRps(Le<ConsultarNfseRpsEnvio>(xml)) : new ConsultarNfseRpsResposta { Item = assinaturaInvalida };
                         break;
                     case "cancelarNfseEnvio":
-                        retorno = Cancelar(Le<CancelarNfseEnvio>(xml));
+                        retorno = assinaturaInvalida == null ? Cancelar(Le<CancelarNfseEnvio>(xml)) : new CancelarNfseResposta { Item = assinaturaInvalida };
                         break;
                     default:
                         throw new InvalidOperationException("Operação desconhecida: " + operacao.LocalName);
@@ -116,13 +118,11 @@ namespace ServidorNfsd
         {
             tcLoteRps lote = envio.LoteRps;
             string cnpj = lote.CpfCnpj.Item;
-            EnviarLoteRpsResposta resposta = new EnviarLoteRpsResposta();
             if (!lotesRecebidos.Add(cnpj + "|" + lote.NumeroLote))
             {
-                resposta.Items = new object[] { Mensagem("E88", "Lote " + lote.NumeroLote + " já recebido para este prestador.") };
-                resposta.ItemsElementName = new ItemsChoiceType3[] { ItemsChoiceType3.ListaMensagemRetorno };
-                return resposta;
+                return RecusaLote(Mensagem("E88", "Lote " + lote.NumeroLote + " já recebido para este prestador."));
             }
+            EnviarLoteRpsResposta resposta = new EnviarLoteRpsResposta();
             string protocolo = (++sequenciaProtocolo).ToString("D15");
 
             List<tcMensagemRetornoLote> erros = new List<tcMensagemRetornoLote>();
@@ -158,6 +158,37 @@ namespace ServidorNfsd
             resposta.Items = new object[] { lote.NumeroLote, DateTime.Now, protocolo };
             resposta.ItemsElementName = new ItemsChoiceType3[] { ItemsChoiceType3.NumeroLote, ItemsChoiceType3.DataRecebimento, ItemsChoiceType3.Protocolo };
             return resposta;
+        }
+
+        private static EnviarLoteRpsResposta RecusaLote(ListaMensagemRetorno erros)
+        {
+            EnviarLoteRpsResposta resposta = new EnviarLoteRpsResposta();
+            resposta.Items = new object[] { erros };
+            resposta.ItemsElementName = new ItemsChoiceType3[] { ItemsChoiceType3.ListaMensagemRetorno };
+            return resposta;
+        }
+
+        /// <summary>
+        /// Checks every ds:Signature in the document against the certificate in its KeyInfo.
+        /// Returns the error list for the first one that fails, or null when all verify (or there
+        /// are none).
+        /// </summary>
+        private static ListaMensagemRetorno ConfereAssinaturas(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.PreserveWhitespace = true;
+            doc.LoadXml(xml);
+            foreach (XmlElement elemento in doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl))
+            {
+                SignedXml assinatura = new SignedXml(doc);
+                assinatura.LoadXml(elemento);
+                if (!assinatura.CheckSignature())
+                {
+                    string referencia = ((Reference)assinatura.SignedInfo.References[0]).Uri;
+                    return Mensagem("E160", "Assinatura digital inválida (referência \"" + referencia + "\").");
+                }
+            }
+            return null;
         }
 
         /// <summary>
