@@ -1336,9 +1336,8 @@ namespace plugins
                                 break;
                         }
 
-                        // If Uf is null, the switch falls through, but this Equals call throws
-                        // NullReferenceException. The country code is written only for "EX".
-                        if (tomOrig.Endereco.Uf.Equals("EX"))
+                        // The country code is written only for "EX"; a missing Uf matches no case.
+                        if ("EX".Equals(tomOrig.Endereco.Uf))
                             tomDest.Endereco.CodigoPais = tomOrig.Endereco.CodigoPais.ToString();
                         tomDest.Endereco.Cep = tomOrig.Endereco.Cep;
                     }
@@ -1659,10 +1658,11 @@ namespace plugins
                     {
                         // Children are read by position, so the first three children of each
                         // message are taken as Codigo, Mensagem and Correcao whatever their names.
-                        // A missing child becomes an empty string.
-                        string codigo = (node.ChildNodes.Item(0) != null) ? node.ChildNodes.Item(0).InnerText : "";
-                        string mensagem = (node.ChildNodes.Item(1) != null) ? node.ChildNodes.Item(1).InnerText : "";
-                        string correcao = (node.ChildNodes.Item(2) != null) ? node.ChildNodes.Item(2).InnerText : "";
+                        // A missing child becomes an empty string. The text is escaped again
+                        // before it is written into the reply XML.
+                        string codigo = (node.ChildNodes.Item(0) != null) ? System.Security.SecurityElement.Escape(node.ChildNodes.Item(0).InnerText) : "";
+                        string mensagem = (node.ChildNodes.Item(1) != null) ? System.Security.SecurityElement.Escape(node.ChildNodes.Item(1).InnerText) : "";
+                        string correcao = (node.ChildNodes.Item(2) != null) ? System.Security.SecurityElement.Escape(node.ChildNodes.Item(2).InnerText) : "";
                         strRegistros = strRegistros + "<MensagemRetorno>"
                             + "<Codigo>" + codigo + "</Codigo>"
                             + "<Mensagem>" + mensagem + "</Mensagem>"

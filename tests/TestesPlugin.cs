@@ -127,6 +127,11 @@ namespace tests
             Assert.Equal(new[] { ItemsChoiceType3.NumeroLote, ItemsChoiceType3.DataRecebimento, ItemsChoiceType3.Protocolo }, resposta.ItemsElementName);
             Assert.Equal("1", resposta.Items[0]);
             Assert.False(string.IsNullOrEmpty(Protocolo(resposta)));
+
+            EnviarLoteRpsEnvio tomadorSemUf = Le<EnviarLoteRpsEnvio>("enviar_lote.xml");
+            tomadorSemUf.LoteRps.NumeroLote = "2";
+            tomadorSemUf.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.Endereco.Uf = null;
+            Assert.False(string.IsNullOrEmpty(Protocolo(Envia(tomadorSemUf))));
         }
 
         [Fact]
@@ -225,11 +230,16 @@ namespace tests
         }
 
         [Fact]
-        public void RespostaDeCancelamentoIlegivelDaE99()
+        public void RespostaDeCancelamentoIlegivelDaE99EMensagensSaemComoXmlValido()
         {
-            string resposta = new plugins.plugin_desenvolve_cidade().ConverteCancelarNfseRespostaOrig("<html>502 Bad Gateway", new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = Le<CancelarNfseEnvio>("cancelar.xml") });
+            plugins.plugin_desenvolve_cidade conversor = new plugins.plugin_desenvolve_cidade();
+            BeltaroCancelarNfseEnvio envio = new BeltaroCancelarNfseEnvio { CancelarNfseEnvio = Le<CancelarNfseEnvio>("cancelar.xml") };
 
+            string resposta = conversor.ConverteCancelarNfseRespostaOrig("<html>502 Bad Gateway", envio);
             Assert.Contains("<Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_desenvolve_cidade</Mensagem>", resposta);
+
+            resposta = conversor.ConverteCancelarNfseRespostaOrig("<ListaMensagemRetorno><MensagemRetorno><Codigo>E12</Codigo><Mensagem>Prestador &amp; tomador &lt;iguais&gt;</Mensagem><Correcao>Corrija</Correcao></MensagemRetorno></ListaMensagemRetorno>", envio);
+            Assert.Equal("Prestador & tomador <iguais>", ((ListaMensagemRetorno)Des<CancelarNfseResposta>(resposta).Item).MensagemRetorno[0].Mensagem);
         }
 
         [Fact]
