@@ -1642,9 +1642,8 @@ namespace plugins
                 // Setting XmlResolver to null means no external DTDs or entities are fetched while
                 // the reply is loaded.
                 xmlDoc.XmlResolver = null;
-                XmlNodeList xmlList = null;
                 xmlDoc.LoadXml(respPref);
-                xmlList = xmlDoc.GetElementsByTagName("Numero", "*");
+                XmlNodeList xmlList = xmlDoc.GetElementsByTagName("Numero", "*");
                 if (xmlList != null && xmlList.Count > 0)
                 {
                     strResposta = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + MontaRetCancelamento(respPref, envio) + "</CancelarNfseResposta>";
@@ -1704,18 +1703,15 @@ namespace plugins
             // The confirmation time is this machine's local time when the reply is built, not a
             // time reported by the provider.
             string strDtConfirmacao = System.DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-            string xmlretorno = "";
-            String strNumeroReal = "";
 			// The number written to the reply may be transformed by the per-provider setting,
 			// while gsNumeroNota keeps the request's number as given.
-			strNumeroReal = VerificaNumeroNfseParam(strCnpj, strNumeroNfse);
+			string strNumeroReal = VerificaNumeroNfseParam(strCnpj, strNumeroNfse);
 			gsNumeroNota = strNumeroNfse;
             // The version "2.01", CodigoCancelamento 2 and the Cnpj element are fixed. A CPF is
             // still written inside <Cnpj>, and request values are inserted without XML escaping.
-            xmlretorno = "<RetCancelamento><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + strNumeroReal + "</Numero><CpfCnpj><Cnpj>" + strCnpj + "</Cnpj></CpfCnpj><InscricaoMunicipal>" +
+            return "<RetCancelamento><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + strNumeroReal + "</Numero><CpfCnpj><Cnpj>" + strCnpj + "</Cnpj></CpfCnpj><InscricaoMunicipal>" +
                 envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio.ToString() + "</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>" +
                 strDtConfirmacao + "</DataHora></Confirmacao></NfseCancelamento></RetCancelamento>";
-            return xmlretorno;
         }
         #endregion
     }
